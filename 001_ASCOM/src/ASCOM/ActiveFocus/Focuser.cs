@@ -10,7 +10,7 @@ namespace ASCOM.ActiveFocus
     /// COM exposes this class only through IFocuser, since no class interface is generated.
     /// </summary>
     [Guid("A8A964B0-FC77-4b8b-9A03-E154B7ED1914"), ClassInterface(ClassInterfaceType.None)]
-    public class Focuser : IFocuser
+    public class Focuser : IFocuser_garrilia
     {
         public const string V_ID="20E1";
         public const string P_ID="0002";
@@ -264,7 +264,7 @@ namespace ASCOM.ActiveFocus
         {
             if (ctrl.getdevice)
                 if (!ctrl.moving)
-                    ctrl.Plus(keep);
+                    ctrl.Minus(keep);
                 else throw busy;
             else throw not_connected;
         }
