@@ -88,7 +88,7 @@ namespace Stubs
             lock (this)
             {
                 if (Silent) return;
-                byte code = p.Length > 0 ? p[0] : (byte)0, status = 0;
+                byte asked = p.Length > 0 ? p[0] : (byte)0, code = asked, status = 0;
                 bool flagCommand = code == 0x02 || code == 0x03 || code == 0x07 || code == 0x09;
                 bool on = p.Length > 1 && p[1] == 1;
                 if (flagCommand && (p.Length != 2 || p[1] > 1) || code == 0x01 && p.Length != 5)
@@ -117,7 +117,7 @@ namespace Stubs
                     case 0x81: break;
                     default: status = 2; break;
                 }
-                Send(0x01, p.Length > 0 ? p[0] : (byte)0, status);
+                Send(0x01, asked, status);
                 SendStatus();
             }
         }
