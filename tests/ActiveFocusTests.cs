@@ -30,6 +30,7 @@ public class ActiveFocusTests : FocuserTest
     public void LinkConnectsAndDisconnects()
     {
         Assert.True(Linked().Link);
+        Assert.True(new Focuser().Link);
         focuser.Link = false;
         Assert.False(focuser.Link);
         Assert.Equal("No focuser connected", Assert.Throws<ApplicationException>(() => focuser.Position).Message);

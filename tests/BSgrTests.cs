@@ -29,6 +29,7 @@ public class BSgrTests : FocuserTest
     public void ConnectedConnectsAndDisconnects()
     {
         Assert.True(Connected().Link);
+        Assert.True(new Focuser().Connected);
         focuser.Connected = false;
         Assert.False(focuser.Connected);
         Assert.Throws<ApplicationException>(() => focuser.Position);
@@ -122,5 +123,7 @@ public class BSgrTests : FocuserTest
     {
         Connected().Dispose();
         Assert.False(focuser.Connected);
+        new Focuser();
+        Assert.NotNull(LCD(typeof(Focuser)));
     }
 }

@@ -7,8 +7,9 @@ using Stubs;
 using UsbLibrary;
 using Xunit;
 
-// Each test gets a new pair of stand-in controllers, under an English culture.
-public abstract class FocuserTest
+// Each test gets a new pair of stand-in controllers under an English culture, and leaves no panel
+// behind: the next test's first Focuser makes a new one.
+public abstract class FocuserTest : IDisposable
 {
     protected readonly FocuserControllers devices = new FocuserControllers();
 
@@ -16,6 +17,12 @@ public abstract class FocuserTest
     {
         Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
         UsbHidPort.Devices = devices;
+    }
+
+    public void Dispose()
+    {
+        foreach (Type focuser in new[] { typeof(ASCOM.ActiveFocus.Focuser), typeof(ASCOM.b_SGR.Focuser) })
+            focuser.GetField("ctrl", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     protected static void WaitUntil(Func<bool> condition)

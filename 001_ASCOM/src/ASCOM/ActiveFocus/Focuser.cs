@@ -15,15 +15,15 @@ namespace ASCOM.ActiveFocus
         public const string V_ID="20E1";
         public const string P_ID="0002";
         /// <summary>
-        /// Static, so every Focuser instance shares one Controller, and constructing another
-        /// Focuser replaces it for all of them.
+        /// Static, so every Focuser instance shares the one Controller that the first one made.
         /// </summary>
         private static Controller ctrl;        
         private System.ApplicationException not_connected = new System.ApplicationException("No focuser connected"),busy = new System.ApplicationException("Focuser busy");
 
         public Focuser()
         {
-            ctrl = new Controller(V_ID, P_ID);
+            if (ctrl == null)
+                ctrl = new Controller(V_ID, P_ID);
         }
         
         /// <summary>

@@ -72,9 +72,10 @@ namespace ASCOM.b_SGR
         /// </summary>
         public Focuser()
         {
-            // ctrl is static, so creating another Focuser replaces the controller shared by every
-            // instance.
-            ctrl = new Controller();
+            // ctrl is static: every Focuser shares the controller that the first one made, until
+            // Dispose disposes it.
+            if (ctrl == null || ctrl.IsDisposed)
+                ctrl = new Controller();
         }
 
         settings ctrl_setval{
