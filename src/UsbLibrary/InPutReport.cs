@@ -7,7 +7,7 @@ namespace UsbLibrary
 	#endregion
 
 	/// <summary>
-	/// Input StREPクラス
+	/// Input Reportクラス
 	/// </summary>
 	internal abstract class InputReport : Report
 	{

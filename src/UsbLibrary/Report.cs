@@ -7,7 +7,7 @@ namespace UsbLibrary
 	#endregion
 
 	/// <summary>
-	/// StREPクラス
+	/// Reportクラス
 	/// </summary>
 	internal abstract class Report
 	{
@@ -53,7 +53,7 @@ namespace UsbLibrary
 
 
 	/// <summary>
-	/// Output StREPクラス
+	/// Output Reportクラス
 	/// </summary>
 	internal abstract class OutputReport : Report
 	{
