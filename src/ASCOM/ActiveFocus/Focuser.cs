@@ -34,11 +34,11 @@ namespace ASCOM.ActiveFocus
         private static void RegUnregASCOM(bool bRegister)
         {
             ASCOM.Helper.Profile P = new ASCOM.Helper.ProfileClass();
-            ((ASCOM.Helper._Profile)P).DeviceTypeV = "Focuser";
+            P.DeviceTypeV = "Focuser";
             if (bRegister)
-                ((ASCOM.Helper._Profile)P).Register(s_csDriverID, s_csDriverDescription);
+                P.Register(s_csDriverID, s_csDriverDescription);
             else
-                ((ASCOM.Helper._Profile)P).Unregister(s_csDriverID);
+                P.Unregister(s_csDriverID);
             try {
                 Marshal.ReleaseComObject(P);
             }

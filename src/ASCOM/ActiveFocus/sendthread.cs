@@ -4,7 +4,6 @@ namespace ASCOM.ActiveFocus
     using Microsoft.VisualBasic;
     using System.Threading;
     using System.Windows.Forms;
-    using System.Runtime.CompilerServices;
 
     internal class sendthread
     {
@@ -19,16 +18,8 @@ namespace ASCOM.ActiveFocus
         /// Number of send attempts.
         /// </summary>
         private int errors = 3;
-        private SetText s;
 
-        internal event SetText setLCD
-        {
-            // Synchronized accessors lock this instance while changing the handler list.
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add { s += (SetText)value; }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { s -= (SetText)value; }
-        }
+        internal event SetText setLCD;
 
         internal sendthread(Controller ctrl, UsbLibrary.UsbHidPort usb, byte[] data)
         {
@@ -60,11 +51,9 @@ namespace ASCOM.ActiveFocus
                         Application.DoEvents();
                         try
                         {
-                            object l;
                             // resarray is shared with the code that queues replies, so it is
                             // scanned under the resarrayusing lock.
-                            System.Threading.Monitor.Enter(l = ctrl.resarrayusing);
-                            try
+                            lock (ctrl.resarrayusing)
                             {
                                 for (int j = 0; j < ctrl.resarray.Count; j++)
                                 {
@@ -79,10 +68,6 @@ namespace ASCOM.ActiveFocus
                                         break;
                                     }
                                 }
-                            }
-                            finally
-                            {
-                                System.Threading.Monitor.Exit(l);
                             }
                         }
                         catch { }
@@ -111,8 +96,8 @@ namespace ASCOM.ActiveFocus
                             massage = ctrl.LC.get_massage("*コントローラ*     無応答");
                         break;
                 }
-                if (massage != "" && s != null)
-                    s.Invoke(massage);
+                if (massage != "" && setLCD != null)
+                    setLCD(massage);
             }
         }
     }
