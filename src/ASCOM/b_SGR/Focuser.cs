@@ -152,12 +152,12 @@ namespace ASCOM.b_SGR
                     if (!IsConnected)
                         throw not_connected;
 
-                    bool nech = bool.Parse(actionParameters);
+                    bool flag = bool.Parse(actionParameters);
                     // Only a change of state is sent, so asking for the current origin state again
                     // does nothing.
-                    if (ctrl_setval.is_org != nech)
+                    if (ctrl_setval.is_org != flag)
                     {
-                        if (nech)
+                        if (flag)
                             ctrl.Origin_Click(this, new EventArgs());
                         else
                             ctrl.unHold_Click(IsConnected, new EventArgs());
@@ -172,10 +172,10 @@ namespace ASCOM.b_SGR
                     if (!IsConnected)
                         throw not_connected;
 
-                    nech = bool.Parse(actionParameters);
+                    flag = bool.Parse(actionParameters);
                     if (ctrl.moving)
                         throw busy;
-                    ctrl.send_auto(nech);
+                    ctrl.send_auto(flag);
                     return "";
 
                 case expo:
@@ -193,8 +193,8 @@ namespace ASCOM.b_SGR
                         throw not_connected;
                     if (ctrl.moving)
                         throw busy;
-                    nech = bool.Parse(actionParameters);
-                    ctrl.Plus(nech);
+                    flag = bool.Parse(actionParameters);
+                    ctrl.Plus(flag);
                     return "";
 
                 case minu:
@@ -202,8 +202,8 @@ namespace ASCOM.b_SGR
                         throw not_connected;
                     if (ctrl.moving)
                         throw busy;
-                    nech = bool.Parse(actionParameters);
-                    ctrl.Minus(nech);
+                    flag = bool.Parse(actionParameters);
+                    ctrl.Minus(flag);
                     return "";
 
                 case rest:
