@@ -216,13 +216,13 @@ namespace ASCOM.ActiveFocus
                                     try
                                     {
                                         DataRow row = table.NewRow();
-                                        row[0] = p[0].TrimStart(new char[] { });
-                                        row[1] = p[index].TrimStart(new char[] { });
+                                        row[0] = p[0].TrimStart();
+                                        row[1] = p[index].TrimStart();
                                         table.Rows.Add(row);
                                     }
                                     catch
                                     {
-                                        MessageBox.Show("\"" + p[0].TrimStart(new char[] { }) + "\" - rejected");
+                                        MessageBox.Show("\"" + p[0].TrimStart() + "\" - rejected");
                                     }
                                 }
                             }
